@@ -88,9 +88,11 @@ public class Program : MyGridProgram {
 						shareCount++;
 					}
 					foreach(IMyInventory destination in dest){
-						 // The item is always looked up by index i in the source, so after each
-						 // transfer the same slot is offered to the next destination.
-						 source.TransferItemTo(destination, i,null,true,(VRage.MyFixedPoint)shareCount);
+						 // Once the stack is used up, slot i holds the next stack: it gets no more shares.
+						 if(amount > 0){
+						 	source.TransferItemTo(destination, i,null,true,(VRage.MyFixedPoint)shareCount);
+						 }
+						 amount -= shareCount;
 					}
 				}
 			}
@@ -173,7 +175,7 @@ public class Program : MyGridProgram {
 		if(argument == ""){
 			string msg =  "Argument must include an lcd name and either a performMove or toggle command.\n";
 			msg		  += "lcdName:<blockname>;performMove:[recall|distribute]\n";
-			msg       += "lcdName:<blockname>;toggle:<name of item>\n";
+			msg       += "lcdName:<blockname>;toggleFilter:<name of item>\n";
 			Exception(msg);
 		}
 		string[] args = argument.Split(';');
