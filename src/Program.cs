@@ -343,6 +343,9 @@ public class Program : MyGridProgram {
 	/// </summary>
 	public IMyInventory GetInvFromStr(string name, int invType){
 		IMyInventoryOwner invOwner = GridTerminalSystem.GetBlockWithName(name) as IMyInventoryOwner;
+		if(invOwner == null){
+			Exception("Inventory block not found, name="+name);
+		}
 		return invOwner.GetInventory(invType);
 	}
  
@@ -353,7 +356,7 @@ public class Program : MyGridProgram {
 	}
 	public float FixedPointToFloat(VRage.MyFixedPoint input){
 		float subPoint = 1000000; // 6 decimals
-		return ((float)input.RawValue)/subPoint;
+		return (float)(input.RawValue/(double)subPoint);
 	}
 	
 }

@@ -34,6 +34,14 @@ public class JobTests {
 		Assert.Equal("Iron 2, Ice 4", inv["Dest1"].ToString());
 		Assert.Equal("Iron 2, Ice 4", inv["Dest2"].ToString());
 		Assert.Equal("Ice 2", inv["Dest3"].ToString());
+		// 1075 over 44 is 25 each: the 44th share finds the stack used up and Stone in its slot.
+		for(int i = 4; i <= 44; i++){
+			grid.Add("Dest" + i, new Container(2));
+		}
+		panel.Text = panel.Text.Replace("destCount: 3", "destCount: 44");
+		inv["Cargo2"].Add("Iron", 1075).Add("Stone", 1);
+		Run("", "performMove:distribute");
+		Assert.Equal("Stone 1", inv["Cargo2"].ToString());
 	}
 	
 	[Fact]
