@@ -115,7 +115,7 @@ public class Program : MyGridProgram {
 				if (FilterApproved(itemName)){
 						// Every approved stack goes whole into the first configured source, since
 						// destID is never changed.
-						source.TransferItemTo(dest[destID], i,null,true,(VRage.MyFixedPoint)items[i].Amount);
+						source.TransferItemTo(dest[destID], i,null,true,items[i].Amount);
 				}
 			}
 		}
@@ -355,8 +355,8 @@ public class Program : MyGridProgram {
 		throw new Exception("\n\n" + msg);
 	}
 	public float FixedPointToFloat(VRage.MyFixedPoint input){
-		float subPoint = 1000000; // 6 decimals
-		return (float)(input.RawValue/(double)subPoint);
+		double subPoint = 1000000; // 6 decimals
+		return (float)(input.RawValue/subPoint);
 	}
 	
 }
