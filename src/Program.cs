@@ -243,9 +243,9 @@ public class Program : MyGridProgram {
 			case "filters":
 				string[] filters = settingValue.Split(',');
 				foreach(string filter in filters){
-					string toggleFilter = filter.Trim();
-					if(toggleFilter != ""){
-						filterList.Add(toggleFilter);
+					string filterName = filter.Trim();
+					if(filterName != ""){
+						filterList.Add(filterName);
 					}
 				}
 			break;
